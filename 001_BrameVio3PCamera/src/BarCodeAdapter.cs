@@ -167,6 +167,7 @@ namespace BrameVio._3P.Camera
 
         public bool UnInitializeCamera()
         {
+            mDHMultiIndustrialCameras?.Close();
             return true;
         }
 
