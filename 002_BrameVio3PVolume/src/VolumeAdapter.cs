@@ -82,12 +82,11 @@ namespace BrameVio._3P.Volume
             if (mDHDynamicVolumeCamera != null)
             {
                 init = mDHDynamicVolumeCamera.Init();
-                // The callback is assigned after Start, so the first poll may find it null;
-                // GetVolume invokes it with ?. and skips that result.
+                // The callback is assigned before Start, so the first poll's result is not lost.
+                mDHDynamicVolumeCamera.GetVolumeCallBack = GetVolumeCallBack;
                 GetVolumeThread = new Thread(mDHDynamicVolumeCamera.GetVolume);
                 GetVolumeThread.IsBackground = true;
                 GetVolumeThread.Start();
-                mDHDynamicVolumeCamera.GetVolumeCallBack = GetVolumeCallBack;
             }
 
             // Only success writes the global status; a failed init leaves VOLCAMERA_STATUS
