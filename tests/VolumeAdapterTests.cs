@@ -15,7 +15,6 @@ namespace BrameVio._3P.Tests
     {
         private readonly string m_boxes = Path.GetTempFileName();
         private readonly VolumeSetting m_setting = ApplicationConfig.Instance().config.volumeSetting;
-        private readonly VolumeSetting m_saved;
         private readonly VolumeAdapter m_adapter = new VolumeAdapter();
         private readonly BlockingCollection<double[]> m_sizes = new BlockingCollection<double[]>();
         private int m_events;
@@ -23,7 +22,9 @@ namespace BrameVio._3P.Tests
 
         public VolumeAdapterTests()
         {
-            m_saved = (VolumeSetting)typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(m_setting, null);
+            m_setting.VolumeTransferLed = false;
+            m_setting.CompanyVolModule = 1;
+            m_setting.EnableIntegralVolume = true;
             Environment.SetEnvironmentVariable("STUB_VOLUME_BOXES", m_boxes);
             m_adapter.SendVolume += e =>
             {
@@ -41,10 +42,6 @@ namespace BrameVio._3P.Tests
             {
                 m_adapter.UnInitializeVolume();
             }
-            m_setting.VolumeTransferLed = m_saved.VolumeTransferLed;
-            m_setting.VolumeTransferCOM = m_saved.VolumeTransferCOM;
-            m_setting.CompanyVolModule = m_saved.CompanyVolModule;
-            m_setting.EnableIntegralVolume = m_saved.EnableIntegralVolume;
             File.Delete(m_boxes);
         }
 
@@ -65,8 +62,6 @@ namespace BrameVio._3P.Tests
         [Fact]
         public void EachBoxIsReportedOnceInCentimetres()
         {
-            m_setting.CompanyVolModule = 1;
-            m_setting.EnableIntegralVolume = true;
             File.WriteAllText(m_boxes, "1234 456 78\n300 200 100\n");
 
             Assert.True(m_adapter.InitializeVolume());
