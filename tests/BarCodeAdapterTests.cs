@@ -58,7 +58,10 @@ namespace BrameVio._3P.Tests
                 var writer = new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 400, Height = 120 } };
                 frame = writer.Write(code);
             }
-            frame.Save(Path.Combine(m_frames, name), ImageFormat.Png);
+            // Written beside the folder's images first, so the grabber never takes half a file.
+            string path = Path.Combine(m_frames, name);
+            frame.Save(path + ".part", ImageFormat.Png);
+            File.Move(path + ".part", path);
         }
 
         private List<string> NextRead()
