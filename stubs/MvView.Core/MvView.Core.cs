@@ -45,6 +45,7 @@ namespace MvView.Core
         private HashSet<string> m_taken;
         private Thread m_grabThread;
         private volatile bool m_running;
+        private readonly BarcodeReader m_reader = new BarcodeReader { Options = { TryHarder = true } };
 
         public static DeviceManager Instance { get; } = new DeviceManager();
 
@@ -107,12 +108,10 @@ namespace MvView.Core
             }
         }
 
-        private static BarCodeResult Decode(Bitmap image)
+        private BarCodeResult Decode(Bitmap image)
         {
             var result = new BarCodeResult { OriginalGrabImage = image };
-            var reader = new BarcodeReader();
-            reader.Options.TryHarder = true;
-            Result read = reader.Decode(image);
+            Result read = m_reader.Decode(image);
             if (read != null)
             {
                 result.Valid = true;
