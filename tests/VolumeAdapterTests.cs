@@ -146,5 +146,28 @@ namespace BrameVio._3P.Tests
 
             Assert.Equal(events, m_events);
         }
+
+        [Fact]
+        public void UnInitializeWaitsForTheMeasurementInHand()
+        {
+            var inHand = new ManualResetEventSlim();
+            bool handled = false;
+            m_adapter.SendVolume += e =>
+            {
+                if (e.Length != 0 && !inHand.IsSet)
+                {
+                    inHand.Set();
+                    Thread.Sleep(300);
+                    handled = true;
+                }
+            };
+            File.WriteAllText(m_boxes, "1234 456 78\n");
+
+            m_adapter.InitializeVolume();
+            Assert.True(inHand.Wait(5000), "no measurement arrived");
+            m_adapter.UnInitializeVolume();
+            m_stopped = true;
+            Assert.True(handled);
+        }
     }
 }

@@ -86,6 +86,7 @@ namespace BrameVio._3P.Volume
                 mDHDynamicVolumeCamera.GetVolumeCallBack = GetVolumeCallBack;
                 GetVolumeThread = new Thread(mDHDynamicVolumeCamera.GetVolume);
                 GetVolumeThread.IsBackground = true;
+                mDHDynamicVolumeCamera.GetVolumeThread = GetVolumeThread;
                 GetVolumeThread.Start();
             }
 

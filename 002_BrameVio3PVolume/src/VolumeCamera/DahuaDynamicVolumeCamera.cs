@@ -149,10 +149,10 @@ namespace BrameVio._3P.Volume.VolumeCamera
         public Action<double, double, double, double> GetVolumeCallBack;
 
         /// <summary>
-        /// Never assigned in this class; the thread that runs GetVolume is created in
-        /// VolumeAdapter, so Uninit has nothing to join here.
+        /// The thread that runs GetVolume, created and handed in by VolumeAdapter; Uninit joins it
+        /// before releasing the handle.
         /// </summary>
-        private Thread GetVolumeThread;
+        internal Thread GetVolumeThread;
         #region 函数
         /// <summary>
         /// 初始化
@@ -243,8 +243,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
             {
                 // 停止线程
                 m_running = false;
-                // GetVolumeThread is always null in this class, so clearing m_running is what
-                // makes the loop stop.
+                // Clearing m_running stops the loop; the join waits for a query in progress.
                 if (GetVolumeThread != null && GetVolumeThread.IsAlive)
                 {
                     GetVolumeThread.Join(); // 等待线程结束
