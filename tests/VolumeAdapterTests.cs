@@ -96,6 +96,24 @@ namespace BrameVio._3P.Tests
         }
 
         [Fact]
+        public void NothingIsPolledWhenTheCameraFailsToStart()
+        {
+            var holder = new VolumeAdapter();
+            File.WriteAllText(m_boxes, "1234 456 78\n");
+            try
+            {
+                Assert.True(holder.InitializeVolume());
+                Assert.False(m_adapter.InitializeVolume());
+                Thread.Sleep(300);
+                Assert.Equal(0, m_events);
+            }
+            finally
+            {
+                holder.UnInitializeVolume();
+            }
+        }
+
+        [Fact]
         public async Task LedBoardReceivesTheSizes()
         {
             string port = m_boxes + ".led";

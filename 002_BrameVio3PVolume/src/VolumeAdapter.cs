@@ -56,7 +56,7 @@ namespace BrameVio._3P.Volume
 
         /// <summary>
         /// Sets up the LED first, then the camera, and starts polling even when camera init fails;
-        /// the polling loop ends at once if the handle is zero.
+        /// the polling loop then ends at once.
         /// </summary>
         public bool InitializeVolume()
         {

@@ -1,7 +1,8 @@
 /* Stand-in for the depth camera and its measuring library, which can't be had here. Its
  * measurements are the lines of the text file named by STUB_VOLUME_BOXES, "length width height"
  * in millimetres, each returned once by vslbVolumeDepth_get_once_volume, volume = their product.
- * Creating the handle fails when that file can't be read. Layouts follow VolumeData.cs (a C# bool
+ * Creating the handle fails when that file can't be read; there is one camera, so Init fails while
+ * another handle holds it (from its Init to its Fini). Layouts follow VolumeData.cs (a C# bool
  * is a 4-byte int). */
 #include <stdio.h>
 #include <stdlib.h>
@@ -25,6 +26,8 @@ typedef struct {
     IVolumeDepthParameter parameter;
     VsRectangle stdScale;
 } Camera;
+
+static Camera *holder; /* the handle that holds the one camera */
 
 static void report_online(Camera *camera, int online)
 {
@@ -62,6 +65,9 @@ int attachCameraOnlineStateCB(void *handle, VslbCameraOnlineInfoCB cb)
 int vslbVolumeDepthInit(void *handle, IVolumeDepthParameter *parameter)
 {
     Camera *camera = handle;
+    if (holder && holder != camera)
+        return -1;
+    holder = camera;
     camera->parameter = *parameter;
     report_online(camera, 1);
     return 0;
@@ -118,6 +124,8 @@ int vslbVolumeDepthFini(void *handle)
 {
     if (!handle)
         return -1;
+    if (holder == handle)
+        holder = NULL;
     report_online(handle, 0);
     return 0;
 }

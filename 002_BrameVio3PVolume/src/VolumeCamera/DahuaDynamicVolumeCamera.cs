@@ -190,10 +190,11 @@ namespace BrameVio._3P.Volume.VolumeCamera
             camPara.squareTh = 15;//使物体表面更平整，6为.1456,7为.1645-.1280，9为.1596-.1280，15为.1283-.1223，20为.1512-.1166  ,25默认为0
             camPara.depthModify = 0;//深度图公式补偿
             int ret = vslbVolumeDepthInit(handle, ref camPara);
-            // A non-zero result means failure. The handle stays allocated and m_running stays
-            // true.
+            // A non-zero result means failure. The handle stays allocated until Uninit, and
+            // polling stops.
             if (ret != 0)
             {
+                m_running = false;
                 LogHelper<DahuaDynamicVolumeCamera>.Error(DateTime.Now.ToLongTimeString() + " 启动失败，检查环境及配置");
                 return false;
             }
