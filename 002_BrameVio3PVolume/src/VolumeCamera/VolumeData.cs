@@ -72,7 +72,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
         [StructLayout(LayoutKind.Sequential)]
         public struct VsImage
         {
-            [MarshalAs(UnmanagedType.LPStr)]
+            [MarshalAs(UnmanagedType.SysInt)]
             public IntPtr data;
             public int dataSize;
             public int width;
