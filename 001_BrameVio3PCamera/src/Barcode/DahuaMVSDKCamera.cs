@@ -129,12 +129,12 @@ namespace BrameVio._3P.Camera.Barcode
                 {
                     // The mode must be Timed for the fixed ExposureTime to apply, and auto
                     // exposure is then switched off so that it does not override the value.
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureMode].SetValue("Timed");
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureMode]) p.SetValue("Timed");
 
 
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureTime].
-                                SetValue(Convert.ToDouble(config.cameraSetting.ExposureTime));
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureAuto].SetValue("Off");
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureTime])
+                                p.SetValue(Convert.ToDouble(config.cameraSetting.ExposureTime));
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.ExposureAuto]) p.SetValue("Off");
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace BrameVio._3P.Camera.Barcode
             {
                 if (null != mDevList[i] && mDevList[i].IsOpen)
                 {
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.GainRaw].SetValue(config.cameraSetting.Gain);
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.GainRaw]) p.SetValue(config.cameraSetting.Gain);
                 }
                 else
                 {
@@ -170,7 +170,7 @@ namespace BrameVio._3P.Camera.Barcode
             {
                 if (null != mDevList[i] && mDevList[i].IsOpen)
                 {
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.Gamma].SetValue(config.cameraSetting.Gamma);
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.Gamma]) p.SetValue(config.cameraSetting.Gamma);
                 }
                 else
                 {
@@ -190,11 +190,11 @@ namespace BrameVio._3P.Camera.Barcode
                 {
                     // The frame-rate limit has to be enabled before the configured
                     // AcquisitionFrameRate takes effect.
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.AcquisitionFrameRateEnable].
-                                SetValue(true);
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.AcquisitionFrameRateEnable])
+                                p.SetValue(true);
 
-                    mDevList[i].ParameterCollection[ParametrizeNameSet.AcquisitionFrameRate].
-                                SetValue(Convert.ToDouble(config.cameraSetting.AcquisitionFrameRate));
+                    using (var p = mDevList[i].ParameterCollection[ParametrizeNameSet.AcquisitionFrameRate])
+                                p.SetValue(Convert.ToDouble(config.cameraSetting.AcquisitionFrameRate));
                 }
                 else
                 {
