@@ -8,7 +8,7 @@
 #include <stdlib.h>
 #include <string.h>
 
-typedef struct { int aeraTh, thresh, minH, maxH, squareTh, depthModify, jamTh; } IVolumeDepthParameter;
+typedef struct { int areaTh, thresh, minH, maxH, squareTh, depthModify, jamTh; } IVolumeDepthParameter;
 typedef struct { double length, width, height; int is_single; double vol; int bStableVolume; } IVolumeBox;
 typedef struct { double cx, cy, lx, ly, ra, ska; } VsRectangle;
 typedef struct { char *data; int dataSize, width, height, type, autoDel; } VsImage;

@@ -72,8 +72,8 @@ namespace BrameVio._3P.Camera.Barcode
                 }
                 // These settings run only after the loop, so they apply only to devices that were
                 // opened and added to mDevList.
-                this.ModifyCamralExposureTime();
-                this.ModifyCamralFrameRate();
+                this.ModifyCameraExposureTime();
+                this.ModifyCameraFrameRate();
                 this.ModifyCameraGainRaw();
                 this.ModifyCameraGamma();
             }
@@ -121,7 +121,7 @@ namespace BrameVio._3P.Camera.Barcode
         /// <summary>
         /// 设置相机的曝光时间
         /// </summary>
-        public void ModifyCamralExposureTime()
+        public void ModifyCameraExposureTime()
         {
             for (int i = 0; i < m_iCameraCount; i++)
             {
@@ -182,7 +182,7 @@ namespace BrameVio._3P.Camera.Barcode
         /// <summary>
         /// 设置相机的帧率
         /// </summary>
-        public void ModifyCamralFrameRate()
+        public void ModifyCameraFrameRate()
         {
             for (int i = 0; i < m_iCameraCount; i++)
             {

@@ -26,7 +26,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
         #region 相机离线回调定义
         //离线消息
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        public delegate int VslbCameraOnlineInfoCB(ref VolumeData.cameraOnlineType cameraOnlieInfos);
+        public delegate int VslbCameraOnlineInfoCB(ref VolumeData.cameraOnlineType cameraOnlineInfos);
         /// <summary>
         /// Kept in a field so the delegate passed to native code is not collected by the GC while
         /// the SDK may still call it.
@@ -60,13 +60,13 @@ namespace BrameVio._3P.Volume.VolumeCamera
         /// <param name="handle">相机句柄</param>
         /// <param name="volumebox">体积结果</param>
         /// <param name="confidence">置信度</param>
-        /// <param name="effictiveArea">有效区域</param>
-        /// <param name="maxEffictiveArea">最大有效区域</param>
+        /// <param name="effectiveArea">有效区域</param>
+        /// <param name="maxEffectiveArea">最大有效区域</param>
         /// <param name="rectRoiThr">，标准物区域filtername给1时生效，范围1-的float数值，表示标准物区域和皮带区域相差的最大阈值。</param>
         /// <returns></returns>
         [DllImport(SdkFilePath, CallingConvention = CallingConvention.StdCall, EntryPoint = "vslbVolumeDepthRun")]
-        public static extern int vslbVolumeDepthRun(IntPtr handle, ref VolumeData.IVolumeBox volumebox, ref int confidence, ref VolumeData.VsRectangle effictiveArea,
-            ref VolumeData.VsRectangle maxEffictiveArea, float rectRoiThr);
+        public static extern int vslbVolumeDepthRun(IntPtr handle, ref VolumeData.IVolumeBox volumebox, ref int confidence, ref VolumeData.VsRectangle effectiveArea,
+            ref VolumeData.VsRectangle maxEffectiveArea, float rectRoiThr);
 
         /// <summary>
         /// 释放相机句柄
@@ -114,20 +114,20 @@ namespace BrameVio._3P.Volume.VolumeCamera
         /// 设置相机掉线回调函数
         /// </summary>
         /// <param name="handle">相机句柄</param>
-        /// <param name="cameraOnlieInfoCB">离线回调函数</param>
+        /// <param name="cameraOnlineInfoCB">离线回调函数</param>
         /// <returns></returns>
         [DllImport(SdkFilePath, CallingConvention = CallingConvention.StdCall, EntryPoint = "attachCameraOnlineStateCB")]
-        public static extern int attachCameraOnlineStateCB(IntPtr handle, VslbCameraOnlineInfoCB cameraOnlieInfoCB);
+        public static extern int attachCameraOnlineStateCB(IntPtr handle, VslbCameraOnlineInfoCB cameraOnlineInfoCB);
         //掉线信息接收
-        private int onCameStateChanged(ref VolumeData.cameraOnlineType cameraOnlieInfos)
+        private int onCameraStateChanged(ref VolumeData.cameraOnlineType cameraOnlineInfos)
         {
             // Called from native code on an SDK thread. It only logs, and always returns 0.
-            string recvUri = cameraOnlieInfos.Uri;
-            string vender = cameraOnlieInfos.vender;
-            string product = cameraOnlieInfos.name;
-            bool recvState = cameraOnlieInfos.onlineState;
+            string recvUri = cameraOnlineInfos.Uri;
+            string vender = cameraOnlineInfos.vender;
+            string product = cameraOnlineInfos.name;
+            bool recvState = cameraOnlineInfos.onlineState;
 
-            string CamInfo = vender + "_:" + product + "_:" + cameraOnlieInfos.usbVendorId + "_:" + cameraOnlieInfos.usbProductId + "_UserId:" + cameraOnlieInfos.cameraUserId;
+            string CamInfo = vender + "_:" + product + "_:" + cameraOnlineInfos.usbVendorId + "_:" + cameraOnlineInfos.usbProductId + "_UserId:" + cameraOnlineInfos.cameraUserId;
             if (recvState)
             {
                 {//上线成功
@@ -173,7 +173,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
                 return false;
             }
             //初始化动态体积测量仪传感器及动态体积测量算法
-            offlineCallback = onCameStateChanged;
+            offlineCallback = onCameraStateChanged;
             // The online callback is attached before Init so state changes during start-up are
             // reported.
             attachCameraOnlineStateCB(handle, offlineCallback);//设置离线回调
@@ -182,7 +182,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
 
             // These values tune the SDK algorithm for this installation; the unit comments for
             // minH and maxH come from the struct definition.
-            camPara.aeraTh = 768;//识别最小面积阈值
+            camPara.areaTh = 768;//识别最小面积阈值
             camPara.thresh = 20;//深度图去噪小于此数值的噪声点
             camPara.minH = 5;//可测最小高度，此场景设置5cm
             camPara.maxH = 2200;//可测最大高度，此场景设置22m

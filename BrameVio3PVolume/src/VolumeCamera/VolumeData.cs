@@ -27,7 +27,7 @@ namespace BrameVio._3P.Volume.VolumeCamera
             /// The field order differs from the order the values are assigned in Init; the declared
             /// order is what gets marshaled.
             /// </summary>
-            public int aeraTh;//识别最小面积阈值
+            public int areaTh;//识别最小面积阈值
             public int thresh;//深度图去噪小于此数值的噪声点
             public int minH;//体积最小高度cm
             public int maxH;//体积最大高度cm
