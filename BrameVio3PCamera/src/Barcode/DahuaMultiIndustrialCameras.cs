@@ -69,7 +69,7 @@ namespace BrameVio._3P.Camera.Barcode
 
             // The handler is added on each call, so calling InitCameras twice would deliver every
             // code twice.
-            manager.BarCodeHandle += new EventHandler<BarCodeEventArgs>(GetBarCodeInfo);
+            manager.BarCodeHandle += GetBarCodeInfo;
         }
 
         public void GetBarCodeInfo(Object sender, BarCodeEventArgs e)

@@ -122,7 +122,6 @@ namespace BrameVio._3P.Volume.VolumeCamera
         private int onCameraStateChanged(ref VolumeData.cameraOnlineType cameraOnlineInfos)
         {
             // Called from native code on an SDK thread. It only logs, and always returns 0.
-            string recvUri = cameraOnlineInfos.Uri;
             string vender = cameraOnlineInfos.vender;
             string product = cameraOnlineInfos.name;
             bool recvState = cameraOnlineInfos.onlineState;
